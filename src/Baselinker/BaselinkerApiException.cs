@@ -1,0 +1,17 @@
+namespace IntegrationClients.Baselinker
+{
+    using System;
+
+    /// <summary>
+    /// Carries the failing method name, the API error code and message, the HTTP status when one
+    /// was received, and the response body.
+    /// </summary>
+    public class BaselinkerApiException : Exception
+    {
+        public string Method { get; }
+        public string ErrorCode { get; }
+        public string ErrorMessage { get; }
+        public int? HttpStatus { get; }
+        public string Body { get; }
+    }
+}
