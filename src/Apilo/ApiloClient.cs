@@ -227,7 +227,7 @@ namespace IntegrationClients.Apilo
                     req.Headers.Authorization = new AuthenticationHeaderValue("Basic", basic);
                     req.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                     return req;
-                }, ct, retryMode: RetryMode.RateLimitOnly).ConfigureAwait(false);
+                }, ct, retry: RetryMode.RateLimitOnly).ConfigureAwait(false);
 
             if (!response.IsSuccess) throw ToApiException("auth/token (" + grantType + ")", response);
 
@@ -561,7 +561,7 @@ namespace IntegrationClients.Apilo
                         req.Headers.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
                         return req;
                     }, ct, binary: binary,
-                    retryMode: method == HttpMethod.Post ? RetryMode.RateLimitOnly : RetryMode.Transient).ConfigureAwait(false);
+                    retry: method == HttpMethod.Post ? RetryMode.RateLimitOnly : RetryMode.All).ConfigureAwait(false);
 
                 // A 401 allows one repeat with a new token; if the tokens were just refreshed,
                 // another refresh would not help and the error goes to the caller.

@@ -8,6 +8,17 @@ namespace IntegrationClients.Baselinker
     /// </summary>
     public class BaselinkerApiException : Exception
     {
+        public BaselinkerApiException(string method, string errorCode, string errorMessage, int? httpStatus, string body)
+            : base("Baselinker " + method + (string.IsNullOrEmpty(errorCode) ? "" : " -> " + errorCode)
+                   + (string.IsNullOrEmpty(errorMessage) ? "" : ": " + errorMessage))
+        {
+            Method = method;
+            ErrorCode = errorCode;
+            ErrorMessage = errorMessage;
+            HttpStatus = httpStatus;
+            Body = body;
+        }
+
         public string Method { get; }
         public string ErrorCode { get; }
         public string ErrorMessage { get; }

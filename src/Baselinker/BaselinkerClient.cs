@@ -96,7 +96,7 @@ namespace IntegrationClients.Baselinker
             // Baselinker nie udostępnia gwarancji idempotencji dla metod add/create, a retry
             // mogłoby tworzyć duplikaty zamówień lub paczek. Pozostałe metody używają
             // domyślnej polityki klienta.
-            var retry = IsCreating(method) ? RetryMode.DoNotRetry : RetryMode.UseClientDefault;
+            var retry = IsCreating(method) ? RetryMode.None : RetryMode.All;
             // Counts only rate-limit pauses, so at most RateLimitRetries extra calls are made
             // after the first; when they run out, the limit error is returned like any other API
             // error.

@@ -163,6 +163,19 @@ namespace IntegrationClients.Baselinker
         public static long FromDate(DateTimeOffset date) => (long)(date.UtcDateTime - Epoch).TotalSeconds;
     }
 
+    /// <summary>
+    /// Kursor stronicowania GetAllOrdersAsync.
+    /// </summary>
+    public enum OrdersPaging
+    {
+        /// <summary>id_from</summary>
+        Id,
+        /// <summary>date_from</summary>
+        DateAdd,
+        /// <summary>date_confirmed_from</summary>
+        DateConfirmed
+    }
+
     public class GetOrdersRequest
     {
         /// <summary>

@@ -40,6 +40,19 @@ namespace IntegrationClients.Http
         public bool IsSuccess => StatusCode >= 200 && StatusCode < 300;
     }
 
+    /// <summary>
+    /// Polityka ponawiania w ApiClientBase.SendAsync.
+    /// </summary>
+    public enum RetryMode
+    {
+        /// <summary>429, 5xx, timeouts and connection errors are retried.</summary>
+        All,
+        /// <summary>Only 429 and connection errors are retried.</summary>
+        RateLimitOnly,
+        /// <summary>Nothing is retried.</summary>
+        None
+    }
+
     public class ApiTransportException : Exception
     {
         public ApiTransportException(string message, Exception inner = null) : base(message, inner) { }

@@ -1,6 +1,14 @@
 namespace IntegrationClients.Http
 {
     /// <summary>
+    /// Odbiorca dziennika wywołań; implementację podaje wywołujący w ApiClientOptions.LogSink.
+    /// </summary>
+    public interface ILogSink
+    {
+        void Log(ApiLogEntry entry);
+    }
+
+    /// <summary>
     /// One record per send attempt, timeout or connection error; text fields arrive already masked
     /// and truncated by ApiClientBase.
     /// </summary>

@@ -20,6 +20,15 @@ namespace IntegrationClients.Http
         public TokenSet Clone() => (TokenSet)MemberwiseClone();
     }
 
+    /// <summary>
+    /// Magazyn tokenów klienta REST (np. pamięć, plik, baza).
+    /// </summary>
+    public interface ITokenStore
+    {
+        TokenSet Load();
+        void Save(TokenSet tokens);
+    }
+
     public sealed class InMemoryTokenStore : ITokenStore
     {
         private TokenSet _tokens;

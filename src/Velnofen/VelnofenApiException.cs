@@ -12,12 +12,13 @@ namespace IntegrationClients.Velnofen
         public VelnofenProblemDetails Problem { get; private set; }
         public string RawBody { get; private set; }
 
-        public VelnofenApiException(string message, int? statusCode, VelnofenProblemDetails problem, string rawBody, Exception inner = null)
-            : base(message, inner)
+        public VelnofenApiException(string message, int? statusCode = null, VelnofenProblemDetails problem = null,
+            string rawContent = null, Exception innerException = null)
+            : base(message, innerException)
         {
             StatusCode = statusCode;
             Problem = problem;
-            RawBody = rawBody;
+            RawBody = rawContent;
         }
     }
 }
