@@ -1,0 +1,9 @@
+using Newtonsoft.Json.Linq;
+
+namespace StubServer
+{
+    internal static class VelnofenStub
+    {
+        public static void Map(WebApplication app, JObject seed) { }
+    }
+}
