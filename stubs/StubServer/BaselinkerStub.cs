@@ -50,7 +50,10 @@ namespace StubServer
             var invoices = (JArray)seed["invoices"];
             long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
+            JToken Catalogue(JObject p) => seed["inventories"].FirstOrDefault(i => (string)i["inventory_id"] == (string)p["inventory_id"]);
+            // A catalogue listed in "inventories" exists even while the seed gives it no products.
             JObject Inventory(JObject p) => (JObject)seed["products"][(string)p["inventory_id"] ?? ""]
+                ?? (Catalogue(p) != null ? (JObject)(seed["products"][(string)p["inventory_id"]] = new JObject()) : null)
                 ?? throw new ApiError("ERROR_INVENTORY_NOT_FOUND", "Inventory " + p["inventory_id"] + " not found");
             JToken Order(JObject p) => orders.FirstOrDefault(o => (long)o["order_id"] == (long?)p["order_id"])
                 ?? throw new ApiError("ERROR_ORDER_NOT_FOUND", "Order " + p["order_id"] + " not found");
@@ -99,7 +102,11 @@ namespace StubServer
             {
                 ["getInventories"] = p => new JObject { ["inventories"] = seed["inventories"] },
                 ["getInventoryPriceGroups"] = p => new JObject { ["price_groups"] = seed["price_groups"] },
-                ["getInventoryAvailableTextFieldKeys"] = p => new JObject { ["text_field_keys"] = seed["text_field_keys"][(string)p["inventory_id"] ?? ""] ?? Inventory(p) },
+                ["getInventoryAvailableTextFieldKeys"] = p =>
+                {
+                    Inventory(p);
+                    return new JObject { ["text_field_keys"] = seed["text_field_keys"]?[(string)p["inventory_id"]] ?? new JObject() };
+                },
                 ["getInventoryExtraFields"] = p => new JObject { ["extra_fields"] = seed["extra_fields"] },
                 ["addInventoryProduct"] = p =>
                 {
@@ -112,10 +119,11 @@ namespace StubServer
                 },
                 ["getInventoryProductsList"] = p => new JObject
                 {
+                    // price_brutto is the price in the catalogue's default price group.
                     ["products"] = new JObject(Page(Inventory(p), p, (bool?)p["include_variants"] == true).Select(x => new JProperty(x.Name, new JObject
                     {
                         ["id"] = long.Parse(x.Name), ["ean"] = x.Value["ean"], ["sku"] = x.Value["sku"], ["name"] = x.Value["name"] ?? x.Value["text_fields"]?["name"],
-                        ["quantity"] = Total(x.Value["stock"]), ["price_brutto"] = x.Value["prices"]?.First?.First ?? 0, ["parent_id"] = x.Value["parent_id"] ?? 0,
+                        ["quantity"] = Total(x.Value["stock"]), ["price_brutto"] = x.Value["prices"]?[(string)Catalogue(p)?["default_price_group"] ?? ""] ?? 0, ["parent_id"] = x.Value["parent_id"] ?? 0,
                     })))
                 },
                 ["getInventoryProductsData"] = p =>
@@ -141,10 +149,11 @@ namespace StubServer
                 {
                     IEnumerable<JToken> list = orders.Where(o => (bool)o["confirmed"] || (bool?)p["get_unconfirmed_orders"] == true);
                     string cursor = p["date_confirmed_from"] != null ? "date_confirmed" : p["date_from"] != null ? "date_add" : "order_id";
-                    foreach (var (param, field) in new[] { ("order_id", "order_id"), ("status_id", "order_status_id") })
+                    foreach (var (param, field) in new[] { ("order_id", "order_id"), ("status_id", "order_status_id"), ("filter_order_source_id", "order_source_id"), ("filter_shop_order_id", "shop_order_id") })
                         if (p[param] != null) list = list.Where(o => (long)o[field] == (long)p[param]);
                     foreach (var (param, field) in new[] { ("id_from", "order_id"), ("date_from", "date_add"), ("date_confirmed_from", "date_confirmed") })
                         if (p[param] != null) list = list.Where(o => (long)o[field] >= (long)p[param]);
+                    if (p["filter_order_source"] != null) list = list.Where(o => (string)o["order_source"] == (string)p["filter_order_source"]);
                     if (p["filter_email"] != null) list = list.Where(o => string.Equals((string)o["email"], (string)p["filter_email"], StringComparison.OrdinalIgnoreCase));
                     return new JObject { ["orders"] = new JArray(list.OrderBy(o => (long)o[cursor]).ThenBy(o => (long)o["order_id"]).Take(100)) };
                 },
@@ -176,7 +185,11 @@ namespace StubServer
                     ?? throw new ApiError("ERROR_COURIER_NOT_FOUND", "Courier " + p["courier_code"] + " not found") },
                 ["createPackage"] = p => AddPackage(p, ((string)p["courier_code"] ?? "").ToUpperInvariant() + (600000000 + Stub.NextId(packages, "package_id"))),
                 ["createPackageManual"] = p => AddPackage(p, (string)p["package_number"]),
-                ["getOrderPackages"] = p => new JObject { ["packages"] = new JArray(packages.Where(k => (long)k["order_id"] == (long)Order(p)["order_id"])) },
+                ["getOrderPackages"] = p =>
+                {
+                    var orderId = (long)Order(p)["order_id"];
+                    return new JObject { ["packages"] = new JArray(packages.Where(k => (long)k["order_id"] == orderId)) };
+                },
                 ["getLabel"] = p => new JObject
                 {
                     ["extension"] = "pdf",
@@ -226,10 +239,12 @@ namespace StubServer
                 ["getInvoiceFile"] = p =>
                 {
                     var invoice = Invoice(p);
+                    // With get_external_invoice the uploaded file and its number, else the invoice's own.
+                    bool external = (bool?)p["get_external_invoice"] == true;
                     return new JObject
                     {
-                        ["invoice"] = (string)invoice["external_file"] ?? "data:" + Convert.ToBase64String(Encoding.UTF8.GetBytes("%PDF-1.4 placeholder invoice " + invoice["number"])),
-                        ["invoice_number"] = (bool?)p["get_external_invoice"] == true ? invoice["external_invoice_number"] : invoice["number"],
+                        ["invoice"] = external ? invoice["external_file"] : "data:" + Convert.ToBase64String(Encoding.UTF8.GetBytes("%PDF-1.4 placeholder invoice " + invoice["number"])),
+                        ["invoice_number"] = external ? invoice["external_invoice_number"] : invoice["number"],
                     };
                 },
             };

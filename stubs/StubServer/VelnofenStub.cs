@@ -76,6 +76,8 @@ namespace StubServer
             bool In(JToken value, string name) => List(name).Length == 0 || List(name).Contains((string)value);
             string Time(DateTime date) => date.ToString("yyyy-MM-ddTHH:mm:ss", CultureInfo.InvariantCulture);
             JToken Order(int id) => orders.FirstOrDefault(o => (int)o["id"] == id && o["removedDate"] == null) ?? throw NotFound("Order " + id);
+            // The text of a shipment state comes from the seed's table; a state missing there keeps its number.
+            string State(JToken state) => (string)seed["shipmentStates"]?[(string)state] ?? (string)state;
             JToken Shipment(int id) => shipments.FirstOrDefault(s => (int)s["id"] == id) ?? throw NotFound("Shipment " + id);
             // A filter field counts when it is set: not null, not empty and not a zero id.
             IEnumerable<JToken> Matching(IEnumerable<JToken> list, JToken filter) =>
@@ -104,7 +106,7 @@ namespace StubServer
                 shipment["id"] = Stub.NextId(shipments);
                 shipment["creationTime"] = shipment["updateTime"] = Time(now);
                 shipment["shipmentState"] = 1;
-                shipment["shipStateString"] = "Created";
+                shipment["shipStateString"] = State(shipment["shipmentState"]);
                 shipment["sNo"] = "VN" + (100000000 + (int)shipment["id"]);
                 shipment["trackingUrl"] = "https://tracking.invalid/" + shipment["sNo"];
                 shipments.Add(shipment);
@@ -267,6 +269,7 @@ namespace StubServer
                 case "Shipments/Update":
                     var changed = Shipment((int)body["id"]);
                     foreach (var field in ((JObject)body).Properties().Where(x => x.Value.Type != JTokenType.Null)) changed[field.Name] = field.Value;
+                    changed["shipStateString"] = State(changed["shipmentState"]);
                     changed["updateTime"] = Time(now);
                     return new JArray(changed);
                 case "Shipments/Sent/ShipmentMonitoringReport":
@@ -274,7 +277,8 @@ namespace StubServer
                     var statuses = body["shipmentStatuses"]?.Select(s => (string)s).ToList() ?? new List<string>();
                     // Late: not delivered within three days of its creation.
                     bool Late(JToken s) => (s["delivered"] == null ? now : (DateTime)s["delivered"]) - (DateTime)s["creationTime"] > TimeSpan.FromDays(3);
-                    var counted = shipments.Where(s => (keys.Length == 0 || keys.Contains((string)s["companyNameKey"]))
+                    var type = (string)body["shipmentType"];
+                    var counted = shipments.Where(s => (keys.Length == 0 || keys.Contains((string)s["companyNameKey"])) && (string.IsNullOrEmpty(type) || (string)s["type"] == type)
                                                        && (DateTime)s["creationTime"] >= (DateTime)body["dateFrom"] && (DateTime)s["creationTime"] <= (DateTime)body["dateTo"]
                                                        && (statuses.Count == 0 || statuses.Contains((string)s["shipStateString"]))
                                                        && (!(bool)body["onlylateShipemnts"] || Late(s))).ToList();
