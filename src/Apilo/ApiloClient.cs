@@ -81,9 +81,10 @@ namespace IntegrationClients.Apilo
         /// <summary>
         /// Zwraca ważny AccessToken. Najpierw sprawdza stan w pamięci i w magazynie; gdy nie ma
         /// ważnego tokenu, odświeża go refresh tokenem, a w ostateczności wymienia kod autoryzacyjny.
-        /// Nowy zestaw trafia do magazynu.
+        /// Nowy zestaw trafia do magazynu. Wymuszone odświeżenie pomija token, który w pamięci
+        /// zastąpił już odrzucony <paramref name="rejected"/>.
         /// </summary>
-        private async Task<string> GetAccessTokenAsync(bool forceRefresh, CancellationToken ct)
+        private async Task<string> GetAccessTokenAsync(bool forceRefresh, string rejected, CancellationToken ct)
         {
             // Fast path without the lock: a token still valid beyond the refresh margin is
             // returned directly, so ordinary calls never wait on another caller's refresh.
@@ -93,8 +94,8 @@ namespace IntegrationClients.Apilo
             try
             {
                 // Checked again under the lock, because a caller that was waiting may find the
-                // token already renewed by the one before it.
-                if (!forceRefresh && AccessValid(_tokens)) return _tokens.AccessToken;
+                // token already renewed by the one before it, also after a 401 for the old token.
+                if ((!forceRefresh || _tokens?.AccessToken != rejected) && AccessValid(_tokens)) return _tokens.AccessToken;
 
                 // The store can be shared with other processes, so its contents may be newer than
                 // the copy in memory.
@@ -543,16 +544,19 @@ namespace IntegrationClients.Apilo
 
         /// <summary>
         /// Jedno wywołanie z autoryzacją Bearer: przy HTTP 401 wymuszone jest odświeżenie tokenu
-        /// i jedna powtórka — chyba że tokeny odświeżono w ciągu <see cref="MinOdstepWymuszonegoOdswiezenia"/>.
+        /// i jedna powtórka — chyba że tokeny odświeżono w ciągu <see cref="MinOdstepWymuszonegoOdswiezenia"/>,
+        /// a odrzucony token jest wciąż bieżący.
         /// </summary>
         internal async Task<ApiResponse> ExecuteAsync(HttpMethod method, string path, IDictionary<string, string> query,
             Func<HttpContent> contentFactory, bool binary, CancellationToken ct)
         {
             var operation = method.Method + " " + path.TrimStart('/');
+            string access = null;
             for (var pass = 0; ; pass++)
             {
-                // Only the second pass forces a refresh.
-                var access = await GetAccessTokenAsync(forceRefresh: pass > 0, ct).ConfigureAwait(false);
+                // Only the second pass forces a refresh, unless another caller has already
+                // replaced the token that the first pass sent.
+                access = await GetAccessTokenAsync(forceRefresh: pass > 0, access, ct).ConfigureAwait(false);
                 var response = await SendAsync(operation,
                     () =>
                     {
@@ -563,9 +567,10 @@ namespace IntegrationClients.Apilo
                     }, ct, binary: binary,
                     retry: method == HttpMethod.Post ? RetryMode.RateLimitOnly : RetryMode.All).ConfigureAwait(false);
 
-                // A 401 allows one repeat with a new token; if the tokens were just refreshed,
-                // another refresh would not help and the error goes to the caller.
-                if (response.StatusCode == 401 && pass == 0 && !OdswiezonoNiedawno()) continue;
+                // A 401 allows one repeat with a new token; if the tokens were just refreshed and
+                // the token sent is still the current one, another refresh would not help and the
+                // error goes to the caller.
+                if (response.StatusCode == 401 && pass == 0 && (!OdswiezonoNiedawno() || access != _tokens?.AccessToken)) continue;
 
                 if (!response.IsSuccess) throw ToApiException(operation, response);
                 return response;

@@ -41,7 +41,7 @@ namespace IntegrationClients.Velnofen
         private readonly string _login;
         private readonly string _password;
         /// <summary>
-        /// Guards the token fields and the Authorization header. It is released in
+        /// Guards the token fields. It is released in
         /// EnsureAuthenticatedAsync's finally block and disposed in Dispose.
         /// </summary>
         private readonly SemaphoreSlim _authLock = new SemaphoreSlim(1, 1);
@@ -161,10 +161,6 @@ namespace IntegrationClients.Velnofen
                 // assumed to be in UTC; a local-time value would shift the refresh point by the
                 // UTC offset.
                 _tokenExpiresUtc = token.Expires;
-                // The header is set on the shared HttpClient, so every later request from this
-                // instance carries the new token. It is changed only while the lock is held.
-                _http.DefaultRequestHeaders.Authorization =
-                    new AuthenticationHeaderValue("Bearer", token.AccessToken);
 
                 // The "u" format prints the value as given and appends "Z" without converting it
                 // to UTC.
@@ -198,8 +194,8 @@ namespace IntegrationClients.Velnofen
         private async Task<T> SendAsync<T>(HttpMethod method, string path, object body,
             IDictionary<string, string> query, bool anonymous = false, CancellationToken ct = default)
         {
-            // Authentication happens before the request is built so that the Authorization header
-            // it sets is already in place when the message is sent.
+            // Authentication happens before the request is built so that the token it stores is
+            // already there when the Authorization header is set below.
             if (!anonymous)
             {
                 await EnsureAuthenticatedAsync(ct).ConfigureAwait(false);
@@ -207,6 +203,15 @@ namespace IntegrationClients.Velnofen
 
             using (var request = new HttpRequestMessage(method, BuildUrl(path, query)))
             {
+                // The token goes on each request, not on the shared HttpClient, whose default
+                // headers other requests may be reading at the same time. Once there is a token,
+                // every later request from this instance carries it.
+                var token = _token;
+                if (token != null)
+                {
+                    request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token.AccessToken);
+                }
+
                 if (body != null)
                 {
                     string json = JsonConvert.SerializeObject(body, RequestSettings);
@@ -240,6 +245,11 @@ namespace IntegrationClients.Velnofen
                 catch
                 {
                     // brak body / brak odczytu — pusty content
+                }
+                finally
+                {
+                    // Only the status is read from here on, and it stays readable after disposal.
+                    response.Dispose();
                 }
 
                 int statusCode = (int)response.StatusCode;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using IntegrationClients.Apilo;
 using IntegrationClients.Http;
@@ -206,6 +207,24 @@ namespace IntegrationClients.Tests
             var ex = await Assert.ThrowsAsync<ApiloApiException>(() => client.WhoAmIAsync());
             Assert.Equal(401, ex.HttpStatus);
             Assert.Equal(4, _http.Calls.Count);
+        }
+
+        [Fact]
+        public async Task UnauthorizedForATokenAnotherCallerRenewedRepeatsOnTheNewOne()
+        {
+            var inFlight = new ManualResetEventSlim();
+            var answer = new ManualResetEventSlim();
+            _http.Reply(r => { inFlight.Set(); answer.Wait(); return new HttpResponseMessage(HttpStatusCode.Unauthorized) { Content = new StringContent("{}") }; })
+                .Reply(HttpStatusCode.Unauthorized, "{}").Json(Tokens("A1", "R1")).Json("{\"content\":{\"name\":\"S\"}}").Json("{\"content\":{\"name\":\"S\"}}");
+            var client = Client();
+            var first = Task.Run(() => client.WhoAmIAsync());
+            inFlight.Wait();
+            await client.WhoAmIAsync();
+            answer.Set();
+
+            Assert.Equal("S", (await first).Name);
+            Assert.Equal(5, _http.Calls.Count);
+            Assert.Equal("Bearer A1", _http.Last.Header("Authorization"));
         }
 
         [Fact]
