@@ -127,16 +127,16 @@ namespace IntegrationClients.Apilo
                         refreshError = ex;
                         // Inny proces mógł właśnie zamienić tokeny w magazynie — wtedy powtórka
                         // na świeżym refresh tokenie może się powieść.
-                        var respub = _store.Load();
-                        if (respub != null && !string.IsNullOrEmpty(respub.RefreshToken) &&
-                            respub.RefreshToken != current.RefreshToken)
+                        var reloaded = _store.Load();
+                        if (reloaded != null && !string.IsNullOrEmpty(reloaded.RefreshToken) &&
+                            reloaded.RefreshToken != current.RefreshToken)
                         {
                             try
                             {
                                 // Retried once only, and only when the stored refresh token
                                 // differs from the one just rejected; sending the same token again
                                 // would fail the same way.
-                                fresh = await RequestTokenAsync("refresh_token", respub.RefreshToken, ct).ConfigureAwait(false);
+                                fresh = await RequestTokenAsync("refresh_token", reloaded.RefreshToken, ct).ConfigureAwait(false);
                                 refreshError = null;
                             }
                             catch (ApiloApiException inner)
@@ -145,7 +145,7 @@ namespace IntegrationClients.Apilo
                             }
                             // From here the stored set is the reference, so a following
                             // authorization-code exchange uses its AuthCode.
-                            current = respub;
+                            current = reloaded;
                         }
                     }
                 }
